@@ -107,8 +107,8 @@ namespace AutoFieldBatchUpdate
                         // The list file path is saved under HKCU, presumably for the script to
                         // read while it runs. It is removed in finally, so it is not left over
                         // after a run or a failure.
-                        Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Quamelor\AutoField", true)
-                                            .SetValue("UpdateExcelFieldsData", sDrawingListFile, RegistryValueKind.String);
+                        using (RegistryKey rkData = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Quamelor\AutoField", true))
+                            rkData.SetValue("UpdateExcelFieldsData", sDrawingListFile, RegistryValueKind.String);
                     }
                     catch { }
 
