@@ -32,7 +32,7 @@ namespace AutoFieldBatchUpdate
             {
                 // Deleting a value that does not exist throws, so the empty catch keeps the form
                 // loading on a fresh start.
-                Registry.CurrentUser.DeleteValue(Utilities.FIELDS_DATAFILE_VALUE);
+                Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Quamelor\AutoField", true).DeleteValue("UpdateExcelFieldsData");
             }
             catch
             {

@@ -163,7 +163,7 @@ namespace AutoFieldBatchUpdate
                     // remove the datafile value from registry
                     try
                     {
-                        Registry.CurrentUser.DeleteValue(Utilities.FIELDS_DATAFILE_VALUE);
+                        Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Quamelor\AutoField", true).DeleteValue("UpdateExcelFieldsData");
                     }
                     catch { }
                 }

@@ -74,10 +74,13 @@ namespace AutoFieldBatchUpdate.Tests
         }
 
         [Fact]
-        public void FewerThanThreeArgumentsOpenAnEmptyWindow()
+        public void FewerThanThreeArgumentsOpenAnEmptyWindowAndRemoveTheDataValue()
         {
+            Registry.SetValue(DataKey, DataValue, "left over");
+
             Assert.Equal("", Open("one", "two"));
             Assert.True(_form.Visible);
+            Assert.Null(Registry.GetValue(DataKey, DataValue, null));
         }
 
         [Fact]
@@ -111,7 +114,7 @@ namespace AutoFieldBatchUpdate.Tests
                 "A5*ignored.dwg|B5");
 
             Open(list, "UTILITY.xlam", book);
-            PumpUntil(() => Named("lb_Drawing").Text == "100% Complete" && !File.Exists(list));
+            PumpUntil(() => Named("lb_Drawing").Text == "100% Complete" && Registry.GetValue(DataKey, DataValue, null) == null);
 
             string output = Named("txt_Message").Text;
             Assert.Equal("100% Complete", Named("lb_Drawing").Text);
@@ -127,6 +130,7 @@ namespace AutoFieldBatchUpdate.Tests
             Assert.Equal(3, progress.Maximum);
             Assert.Equal(progress.Maximum, progress.Value);
             Assert.False(File.Exists(list));
+            Assert.Null(Registry.GetValue(DataKey, DataValue, null));
             int logStart = output.IndexOf("Log file (") + "Log file (".Length;
             Assert.False(File.Exists(output.Substring(logStart, output.IndexOf(").", logStart) - logStart)));
         }
