@@ -67,9 +67,11 @@ namespace AutoFieldBatchUpdate
             if (rkSoft.GetValue("AutoField") == null)
             {
                 txt_Message.AppendText("AutoCAD version in SOFTWARE\\Quamelor are not found.");
+                rkSoft.Close();
                 return;
             }
             string sAutoCADVersion = rkSoft.GetValue("AutoField").ToString();
+            rkSoft.Close();
 
             rkSoft = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Quamelor\" + sAutoCADVersion + "\\AutoField", RegistryRights.QueryValues);
             if (rkSoft == null)
@@ -81,10 +83,12 @@ namespace AutoFieldBatchUpdate
             if (rkSoft.GetValue("AcadLocation") == null)
             {
                 txt_Message.AppendText("AcadLocation not found.");
+                rkSoft.Close();
                 return;
             }
 
             string sAcadLocation = rkSoft.GetValue("AcadLocation").ToString().Trim();
+            rkSoft.Close();
             if (sAcadLocation.Length <= 0)
             {
                 txt_Message.AppendText("AutoCAD location is empty.");
@@ -114,6 +118,7 @@ namespace AutoFieldBatchUpdate
                     if (string.Compare(line, "7CF97702-8CFC-49C3-8F4F-DE38AE7CE4E0", true) != 0)
                     {
                         txt_Message.AppendText("Invalid data file: 0.\r\n");
+                        strItem.Close();
                         return;
                     }
                 }
@@ -122,6 +127,7 @@ namespace AutoFieldBatchUpdate
                     if (string.Compare(line, _args[1], true) != 0)
                     {
                         txt_Message.AppendText("Invalid data file: 1.\r\n");
+                        strItem.Close();
                         return;
                     }
                 }

@@ -34,12 +34,12 @@ namespace AutoFieldBatchUpdate
         {
             if (!File.Exists(ApplicationPath))
             {
-                msgTextBox.Text += "Location of accoreconsole.exe not found !";
+                msgTextBox.Invoke((MethodInvoker)delegate { msgTextBox.Text += "Location of accoreconsole.exe not found !"; });
                 return;
             }
             if (!File.Exists(scriptFilePath))
             {
-                msgTextBox.Text += string.Format("{0} not found !", scriptFilePath);
+                msgTextBox.Invoke((MethodInvoker)delegate { msgTextBox.Text += string.Format("{0} not found !", scriptFilePath); });
                 return;
             }
 
@@ -63,19 +63,23 @@ namespace AutoFieldBatchUpdate
             p1.StartInfo.StandardOutputEncoding = Encoding.Unicode;
             p1.Start();
 
-            // Output is read only after the wait. If the process fills the pipe, it blocks until
-            // the timeout ends. If it is still running then, ReadToEnd waits for it to close the
-            // stream.
-            p1.WaitForExit(maxWaitInMilliSeconds);
-            string msg = p1.StandardOutput.ReadToEnd();
-            msgTextBox.AppendText(msg);
-            msgTextBox.ScrollToCaret();
+            // Output is read while the process runs, so a full pipe does not block it. If it is
+            // still running when the timeout ends, it is killed, and reading ends with it.
+            var output = p1.StandardOutput.ReadToEndAsync();
+            if (!p1.WaitForExit(maxWaitInMilliSeconds)) p1.Kill();
+            string msg = output.Result;
+            p1.Dispose();
+            msgTextBox.Invoke((MethodInvoker)delegate
+            {
+                msgTextBox.AppendText(msg);
+                msgTextBox.ScrollToCaret();
+            });
 
             // remove log file
             int index = msg.IndexOf(Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase);
-            int index1 = msg.IndexOf(").", index + Path.GetTempPath().Length);
-            // Only a match longer than the bare temp folder path is deleted, so a missing ")."
-            // (index1 = -1) deletes nothing.
+            int index1 = index < 0 ? -1 : msg.IndexOf(").", index + Path.GetTempPath().Length);
+            // Only a match longer than the bare temp folder path is deleted, so a missing temp
+            // path or ")." (index1 = -1) deletes nothing.
             if (index1 - index > Path.GetTempPath().Length)
             {
                 Utilities.DeleteFileIfExists(msg.Substring(index, index1 - index));
@@ -91,15 +95,18 @@ namespace AutoFieldBatchUpdate
             Label msgLabel,
             ProgressBar progressbar)
         {
-            // Controls are updated from this worker thread with no Invoke. It runs the drawings
-            // one at a time in list order.
+            // Controls are updated through Invoke, on the thread that made them. This worker
+            // thread runs the drawings one at a time in list order.
             Thread thread = new Thread(delegate ()
             {
                 try
                 {
                     int nStep = 0;
-                    progressbar.Minimum = 0;
-                    progressbar.Maximum = drawingsList.Count;
+                    progressbar.Invoke((MethodInvoker)delegate
+                    {
+                        progressbar.Minimum = 0;
+                        progressbar.Maximum = drawingsList.Count;
+                    });
 
                     // save the datafile to registry
                     try
@@ -125,23 +132,29 @@ namespace AutoFieldBatchUpdate
 
                         if (! File.Exists(fullPath))
                         {
-                            msgTextBox.AppendText(string.Format("Cannot find {0}\n", fullPath));
-                            // A missing drawing still moves the progress bar, so it reaches
-                            // Maximum after every entry has been handled.
-                            progressbar.Value = ++nStep;
+                            msgTextBox.Invoke((MethodInvoker)delegate
+                            {
+                                msgTextBox.AppendText(string.Format("Cannot find {0}\n", fullPath));
+                                // A missing drawing still moves the progress bar, so it reaches
+                                // Maximum after every entry has been handled.
+                                progressbar.Value = ++nStep;
+                            });
                             continue;
                         }
 
                         // process current drawing
-                        msgTextBox.AppendText(string.Format("-----------------------------------------------------------------------------------------------------------------------------------------\r\n{0}\r\n", fullPath));
-                        msgLabel.Text = string.Format("Opening {0}", fullPath);
+                        msgTextBox.Invoke((MethodInvoker)delegate
+                        {
+                            msgTextBox.AppendText(string.Format("-----------------------------------------------------------------------------------------------------------------------------------------\r\n{0}\r\n", fullPath));
+                            msgLabel.Text = string.Format("Opening {0}", fullPath);
+                        });
                         Utilities.RunAccoreconsoleAppSync(ApplicationPath, fullPath, scriptFilePath, maxWaitInMilliSeconds, msgTextBox);
 
                         // end current step
-                        progressbar.Value = ++nStep;
+                        progressbar.Invoke((MethodInvoker)delegate { progressbar.Value = ++nStep; });
                     }
 
-                    msgLabel.Text = "100% Complete";
+                    msgLabel.Invoke((MethodInvoker)delegate { msgLabel.Text = "100% Complete"; });
 
                     // delete datadile
                     try
@@ -154,7 +167,9 @@ namespace AutoFieldBatchUpdate
                 }
                 catch (Exception ex)
                 {
-                    msgTextBox.AppendText(ex.Message + "\r\n");
+                    // A window closed during the run has no handle left to show the error in.
+                    if (msgTextBox.IsHandleCreated)
+                        msgTextBox.Invoke((MethodInvoker)delegate { msgTextBox.AppendText(ex.Message + "\r\n"); });
                 }
                 finally
                 {

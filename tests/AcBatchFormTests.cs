@@ -24,6 +24,8 @@ namespace AutoFieldBatchUpdate.Tests
 
         public AcBatchFormTests()
         {
+            // As under a debugger: a control touched from another thread than its own throws.
+            Control.CheckForIllegalCrossThreadCalls = true;
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Quamelor", false);
             if (Directory.Exists(_work)) Directory.Delete(_work, true);
             Directory.CreateDirectory(Path.Combine(_work, "drawings"));
@@ -64,6 +66,14 @@ namespace AutoFieldBatchUpdate.Tests
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Quamelor", "AutoField", version);
             if (acadLocation != null)
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Quamelor\" + version + @"\AutoField", "AcadLocation", acadLocation);
+        }
+
+        // Registers, as the console, a script that prints nothing and runs for the given seconds.
+        void RegisterSilentConsole(int seconds)
+        {
+            string console = WriteFile("accoreconsole.exe", "#!/bin/sh", "exec sleep " + seconds);
+            Process.Start("chmod", "+x " + console).WaitForExit();
+            Register("Test", _work);
         }
 
         string WriteFile(string name, params string[] lines)
@@ -133,6 +143,34 @@ namespace AutoFieldBatchUpdate.Tests
             Assert.Null(Registry.GetValue(DataKey, DataValue, null));
             int logStart = output.IndexOf("Log file (") + "Log file (".Length;
             Assert.False(File.Exists(output.Substring(logStart, output.IndexOf(").", logStart) - logStart)));
+        }
+
+        [Fact]
+        public void AConsoleThatHangsIsStoppedAtTheTimeoutAndTheBatchGoesOn()
+        {
+            // It runs past the one minute that each drawing gets.
+            RegisterSilentConsole(100);
+            string list = WriteFile("list.txt", Header, "utility.xlam", "A1*" + WriteFile("a.dwg") + "|B1", "A2*missing.dwg|B2");
+
+            Open(list, "utility.xlam", WriteFile("book.xlsx"));
+            PumpUntil(() => Named("lb_Drawing").Text == "100% Complete" && Registry.GetValue(DataKey, DataValue, null) == null, 90000);
+
+            Assert.Equal("100% Complete", Named("lb_Drawing").Text);
+            Assert.EndsWith("Cannot find " + Path.Combine(_work, "missing.dwg") + "\n", Named("txt_Message").Text);
+        }
+
+        [Fact]
+        public void ClosingTheWindowDuringABatchStillRemovesTheListFileAndItsValue()
+        {
+            RegisterSilentConsole(2);
+            string list = WriteFile("list.txt", Header, "utility.xlam", "A1*" + WriteFile("a.dwg") + "|B1", "A2*" + WriteFile("b.dwg") + "|B2");
+
+            Open(list, "utility.xlam", WriteFile("book.xlsx"));
+            ((Button)Named("btn_Close")).PerformClick();
+            PumpUntil(() => !File.Exists(list) && Registry.GetValue(DataKey, DataValue, null) == null, 10000);
+
+            Assert.False(File.Exists(list));
+            Assert.Null(Registry.GetValue(DataKey, DataValue, null));
         }
 
         [Theory]
