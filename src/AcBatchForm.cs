@@ -124,7 +124,7 @@ namespace AutoFieldBatchUpdate
                 }
                 else if (index == 1)
                 {
-                    if (string.Compare(line, _args[1], true) != 0)
+                    if (string.Compare(line, sUtilityFile, true) != 0)
                     {
                         txt_Message.AppendText("Invalid data file: 1.\r\n");
                         strItem.Close();
